@@ -125,7 +125,7 @@ namespace AllTerrainFarm {
 
       // The dirt surcharge goes through AddAllCosts, so it adds to the original's cost instead of
       // replacing it. With EXTRA_DIRT_COST = 250, a farm costing X dirt becomes X + 250.
-      EntityCosts extraDirt = new EntityCosts(AssetValue.FromProductId(Ids.Products.Dirt, EXTRA_DIRT_COST, db), 9, 0, default(MaintenanceCosts));
+      EntityCosts extraDirt = new EntityCosts(AssetValue.FromProductId(Ids.Products.Dirt, EXTRA_DIRT_COST, db), 0, 0, default(MaintenanceCosts));
       EntityCosts costs = original.Costs.AddAllCosts(extraDirt);
 
       // Copies every gameplay value from the original, so the variant produces and consumes the
