@@ -156,13 +156,13 @@ namespace AllTerrainFarm {
 
       // Places the node 16 grid units below its parent in the research tree, so the variant sits
       // next to the original entry.
-      Vector2i offset = original.GridPosition + new Vector2i(0, 16);
+      Vector2i gridPosition = original.GridPosition + new Vector2i(0, 16);
 
       registrator.ResearchNodeProtoBuilder.Start(name, newResearchId, costMonths,
             "title of a research node in the research tree")
           .AddLayoutEntityToUnlock(buildingToUnlock)
           .AddParents(original)
-          .SetGridPosition(offset)
+          .SetGridPosition(gridPosition)
           .BuildAndAdd();
     }
 
